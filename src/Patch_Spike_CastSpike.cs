@@ -38,5 +38,13 @@ namespace BoplGooSwap
             }
             catch (Exception e) { Plugin.Log.LogError($"Wall placement failed: {e}"); }
         }
+
+        // The plan, when the Prefix built one, is placed after the game's own cast.
+        private static void Postfix(WallPlan __state)
+        {
+            if (__state == null) return;
+            try { WallManager.Place(__state); }
+            catch (Exception e) { Plugin.Log.LogError($"Wall placement failed: {e}"); }
+        }
     }
 }
