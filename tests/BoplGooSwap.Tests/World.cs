@@ -1,6 +1,6 @@
+global using BoplFixedMath;
 using System.Collections.Generic;
 using System.Linq;
-using BoplFixedMath;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
