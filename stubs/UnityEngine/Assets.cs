@@ -25,7 +25,6 @@ namespace UnityEngine
         }
 
         public void SetPixels32(Color32[] colors) => _pixels = (Color32[])colors.Clone();
-        public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 

@@ -205,7 +205,7 @@ namespace UnityEngine
             for (Type t = from.GetType(); t != typeof(Object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly) continue;
                     f.SetValue(to, CopyValue(f.GetValue(from), map));
                 }
         }
@@ -307,7 +307,6 @@ namespace UnityEngine
         /// <summary>Update on every active behaviour, the simulation, LateUpdate, then pending Destroys.</summary>
         public static void RunFrame()
         {
-            Time.frameCount++;
             Time.time += Time.deltaTime;
             Broadcast("Update");
             Simulation?.Invoke();
@@ -360,7 +359,6 @@ namespace UnityEngine
     {
         public static float deltaTime = 1f / 60f;
         public static float time;
-        public static int frameCount;
     }
 
     public static class Debug
