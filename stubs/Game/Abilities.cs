@@ -66,7 +66,7 @@ public class Ability : AbilityMonoBehaviour
     internal override void Cast()
     {
         GetComponent<ThrowItem2>()?.Throw(playerInfo);
-        GetComponent<Spike>()?.Cast();
+        GetComponent<Spike>()?.CastSpike();
     }
 }
 
@@ -183,11 +183,9 @@ public class Spike : MonoBehaviour
 
     internal void SetOwner(PlayerBody owner, PlayerPhysics physics, PlayerInfo info) => (body, playerPhysics, playerInfo) = (owner, physics, info);
 
-    internal void Cast() => CastSpike();
-
     /// <summary>The stock spike: its sound.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void CastSpike() => AudioManager.Get().Play("spike");
+    internal void CastSpike() => AudioManager.Get().Play("spike");
 }
 
 public class Boulder : MonoBehaviour { }

@@ -4,7 +4,7 @@ using System;
 
 namespace BoplFixedMath
 {
-    public readonly struct Fix : IComparable<Fix>
+    public readonly struct Fix
     {
         private const double OneRaw = 4294967296.0;
         private readonly long _raw;
@@ -36,7 +36,6 @@ namespace BoplFixedMath
         public static Fix Max(Fix a, Fix b) => a > b ? a : b;
         public static Fix Sqrt(Fix f) => f <= Zero ? Zero : (Fix)Math.Sqrt((double)f);
 
-        public int CompareTo(Fix other) => _raw.CompareTo(other._raw);
         public override bool Equals(object obj) => obj is Fix f && f._raw == _raw;
         public override int GetHashCode() => _raw.GetHashCode();
         public override string ToString() => ((double)this).ToString("0.###");

@@ -12,15 +12,12 @@ namespace UnityEngine
 
     public class Texture2D : Object
     {
-        public readonly int width, height;
         public FilterMode filterMode;
         public TextureWrapMode wrapMode;
         private Color32[] _pixels;
 
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
-            this.width = width;
-            this.height = height;
             _pixels = new Color32[width * height];
         }
 

@@ -105,8 +105,6 @@ namespace UnityEngine
             bool wasActive = activeInHierarchy;
             _activeSelf = value;
             if (!wasActive && activeInHierarchy) SendAwakeTree();
-            else if (wasActive && !activeInHierarchy)
-                foreach (MonoBehaviour mb in GetComponentsInChildren<MonoBehaviour>(true)) Engine.Send(mb, "OnDisable");
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));

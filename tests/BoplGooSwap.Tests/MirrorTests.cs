@@ -95,14 +95,8 @@ public class MirrorTests : World
         Frames(30);
         Cast(1, "Mirror");
         Frames(1);
-        Assert.Equal(Tuning.MirrorDuration - F(1.0 / 60), Assert.Single(MirrorManager.Fields).TimeLeft, new FixNear());
+        AssertNear(D(Tuning.MirrorDuration) - 1.0 / 60, D(Assert.Single(MirrorManager.Fields).TimeLeft), 0.001);
         Assert.Single(Active("MirrorField"));
-    }
-
-    private sealed class FixNear : System.Collections.Generic.IEqualityComparer<Fix>
-    {
-        public bool Equals(Fix a, Fix b) => System.Math.Abs(D(a - b)) < 0.001;
-        public int GetHashCode(Fix f) => 0;
     }
 
     [Fact]
