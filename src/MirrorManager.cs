@@ -149,9 +149,8 @@ namespace BoplGooSwap
                 FixTransform toFix = parent.fixTrans;
                 if (toFix == null || toFix.IsDestroyed) continue;
 
-                // Marked before the type checks, so black holes and held items also count as
-                // handled for this tick.
-                if (!Reflected.Add(parent.instanceId)) continue;
+                // Marked only once reflected, so a field that skips an object leaves it to the next.
+                if (Reflected.Contains(parent.instanceId)) continue;
 
                 Vec2 toCenter = f.Center - toFix.position;
 
@@ -161,7 +160,7 @@ namespace BoplGooSwap
                 var player = toFix.GetComponent<PlayerBody>();
                 if (player != null)
                 {
-                    ReflectPlayer(f, toFix, player, toCenter);
+                    if (ReflectPlayer(f, toFix, player, toCenter)) Reflected.Add(parent.instanceId);
                     continue;
                 }
 
@@ -173,7 +172,7 @@ namespace BoplGooSwap
                 var fireball = toFix.GetComponent<Fireball>();
                 if (fireball != null)
                 {
-                    ProjectileMotion.ReverseFireball(fireball, toCenter);
+                    if (ProjectileMotion.ReverseFireball(fireball, toCenter)) Reflected.Add(parent.instanceId);
                     continue;
                 }
 
@@ -187,28 +186,30 @@ namespace BoplGooSwap
                 // move outward, so the next tick leaves them alone instead of flipping them back.
                 if (Vec2.Dot(vel, toCenter) <= BoplFixedMath.Fix.Zero) continue;
                 collider.velocity = -vel;
+                Reflected.Add(parent.instanceId);
             }
         }
 
         // Turn an enemy back the way they came. The caster and grounded
         // players are left alone. Both velocity terms are reversed, and only
         // while the player is moving toward the field's center.
-        private static void ReflectPlayer(MirrorFieldState f, FixTransform ft, PlayerBody playerBody, Vec2 toCenter)
+        private static bool ReflectPlayer(MirrorFieldState f, FixTransform ft, PlayerBody playerBody, Vec2 toCenter)
         {
             var idHolder = ft.GetComponent<IPlayerIdHolder>();
             // The field's owner is never reflected by their own field.
-            if (idHolder != null && idHolder.GetPlayerId() == f.OwnerId) return;
+            if (idHolder != null && idHolder.GetPlayerId() == f.OwnerId) return false;
 
             var physics = ft.GetComponent<PlayerPhysics>();
-            if (physics != null && physics.IsGrounded()) return;
+            if (physics != null && physics.IsGrounded()) return false;
 
             Vec2 self = playerBody.selfImposedVelocity;
             Vec2 external = playerBody.externalVelocity;
             // The summed velocity decides, so the player is turned back only while closing in;
             // after the flip both terms point away.
-            if (Vec2.Dot(self + external, toCenter) <= BoplFixedMath.Fix.Zero) return;
+            if (Vec2.Dot(self + external, toCenter) <= BoplFixedMath.Fix.Zero) return false;
             playerBody.selfImposedVelocity = -self;
             playerBody.externalVelocity = -external;
+            return true;
         }
 
         // --- Visual ----------------------------------------------------

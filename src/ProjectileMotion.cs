@@ -27,8 +27,8 @@ namespace BoplGooSwap
         // velocity as well.
         //
         // Guarded to fireballs still headed TOWARD the given point; fireballs already moving
-        // away from it are left alone.
-        public static void ReverseFireball(Fireball fireball, Vec2 toCenter)
+        // away from it are left alone, and false is returned.
+        public static bool ReverseFireball(Fireball fireball, Vec2 toCenter)
         {
             try
             {
@@ -42,9 +42,11 @@ namespace BoplGooSwap
                     v.SetValue(-velocity);
                     var d = Traverse.Create(fireball).Field("direction");
                     d.SetValue(-d.GetValue<Vec2>());
+                    return true;
                 }
             }
             catch (Exception) { }
+            return false;
         }
     }
 }

@@ -53,6 +53,19 @@ public class MirrorTests : World
     }
 
     [Fact]
+    public void WhatOneFieldSkipsAnotherFieldStillReflects()
+    {
+        Cast(1, "Mirror");
+        T(P(2)).position = V(-1, 3.5);
+        Cast(2, "Mirror");
+        P(2).GetComponent<PlayerPhysics>().Launch(V(-6, 0));
+        BoplBody ball = Body(-2, 2.5, -5);
+        Frames(1);
+        Assert.True(P(2).GetComponent<PlayerBody>().externalVelocity.x > Fix.Zero);
+        Assert.Equal(F(5), ball.velocity.x);
+    }
+
+    [Fact]
     public void ObjectsMovingOutBlackHolesAndHeldItemsAreLeftAlone()
     {
         Cast(1, "Mirror");
