@@ -382,12 +382,12 @@ internal static class AbilityRegistry
         GameObject go = UnityEngine.Object.Instantiate(boulder.gameObject, _holder.transform);
         go.name = "WallPlatform";
 
-        Boulder boulder2 = go.GetComponent<Boulder>();
-        if (boulder2 != null)
+        Boulder clonedBoulder = go.GetComponent<Boulder>();
+        if (clonedBoulder != null)
         {
             // Removed at once rather than at frame end, so the Boulder is gone before the clone is
             // used.
-            UnityEngine.Object.DestroyImmediate(boulder2);
+            UnityEngine.Object.DestroyImmediate(clonedBoulder);
         }
 
         DPhysicsRoundedRect rect = go.GetComponent<DPhysicsRoundedRect>();

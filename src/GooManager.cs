@@ -248,7 +248,7 @@ namespace BoplGooSwap
             Vec2 start = nearest.WorldPoint();
             UnityEngine.Vector2 startV = new UnityEngine.Vector2((float)start.x, (float)start.y);
             UnityEngine.SpriteRenderer sortLike = nearest.VisualRenderer;
-            int landed = 0;
+            int launched = 0;
             for (int dir = 0; dir < SprayDirections.Length; dir++)
             {
                 // Rays start at the explosion, while the flying drop starts at the patch. Each
@@ -289,11 +289,11 @@ namespace BoplGooSwap
                 };
                 CreateShotVisual(shot, sortLike);
                 Shots.Add(shot);
-                landed++;
+                launched++;
             }
 
             // One sound per explosion, however many shots were launched.
-            if (landed > 0)
+            if (launched > 0)
             {
                 Sfx.Play("throwSmallItem");
             }

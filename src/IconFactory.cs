@@ -191,10 +191,10 @@ namespace BoplGooSwap
 
             Fill(px, w, h, (x, y) =>
             {
-                float px2 = x + 0.5f, py = y + 0.5f;
+                float pixelX = x + 0.5f, pixelY = y + 0.5f;
                 // Center and half extents equal half the texture, so the bar fills the 32 x 192
                 // texture: one world unit wide and six tall at 32 per unit.
-                float d = RoundRect(px2, py, 16f, 96f, 16f, 96f, 6f);
+                float d = RoundRect(pixelX, pixelY, 16f, 96f, 16f, 96f, 6f);
                 float coverage = Mathf.Clamp01(0.5f - d);   // one pixel of feather
                 if (coverage <= 0f) return new Color32(0, 0, 0, 0);
 
@@ -208,19 +208,19 @@ namespace BoplGooSwap
                 else
                 {
                     // Vertical gradient over a paler fill.
-                    float t = py / h;
+                    float t = pixelY / h;
                     // t runs from 0 at the bottom to 1 at the top, so tone goes from 200 to 245.
                     tone = Mathf.Lerp(200f, 245f, t);
 
                     // A soft vertical glint along the left side.
-                    if (px2 > 6f && px2 < 10f && py > 14f && py < h - 14f)
+                    if (pixelX > 6f && pixelX < 10f && pixelY > 14f && pixelY < h - 14f)
                         tone = 255f;
 
                     // Pits on the face, small enough that the bar
                     // still reads as a bar and not a honeycomb.
-                    tone = WallBubble(tone, px2, py, 21f, 150f, 3.2f);
-                    tone = WallBubble(tone, px2, py, 19f, 96f, 2.4f);
-                    tone = WallBubble(tone, px2, py, 22f, 44f, 3.6f);
+                    tone = WallBubble(tone, pixelX, pixelY, 21f, 150f, 3.2f);
+                    tone = WallBubble(tone, pixelX, pixelY, 19f, 96f, 2.4f);
+                    tone = WallBubble(tone, pixelX, pixelY, 22f, 44f, 3.6f);
                 }
 
                 byte v = (byte)Mathf.Clamp(Mathf.RoundToInt(tone), 0, 255);
@@ -406,9 +406,9 @@ namespace BoplGooSwap
                 // Ball centers are 0.48 apart with radius 0.20, leaving a 0.08 gap.
                 float dl = Dist(nx, ny, -0.24f, 0f, 0.20f);
                 float dr = Dist(nx, ny, 0.24f, 0f, 0.20f);
-                bool left1 = InArrow(nx, ny - 0.07f, 1f), left2 = InArrow(nx, ny + 0.07f, -1f);
+                bool upperArrow = InArrow(nx, ny - 0.07f, 1f), lowerArrow = InArrow(nx, ny + 0.07f, -1f);
                 // Arrows are tested first so they draw over the balls.
-                if (left1 || left2) return arrow;
+                if (upperArrow || lowerArrow) return arrow;
                 if (dl < 0f || dr < 0f)
                 {
                     float d = Mathf.Min(dl, dr);

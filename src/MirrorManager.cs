@@ -146,30 +146,30 @@ namespace BoplGooSwap
             for (int i = 0; i < hits; i++)
             {
                 PhysicsParent parent = _bufferRef[i];
-                FixTransform toFix = parent.fixTrans;
-                if (toFix == null || toFix.IsDestroyed) continue;
+                FixTransform ft = parent.fixTrans;
+                if (ft == null || ft.IsDestroyed) continue;
 
                 // Marked only once reflected, so a field that skips an object leaves it to the next.
                 if (Reflected.Contains(parent.instanceId)) continue;
 
-                Vec2 toCenter = f.Center - toFix.position;
+                Vec2 toCenter = f.Center - ft.position;
 
                 // Black holes are left alone.
-                if (toFix.GetComponent<BlackHole>() != null) continue;
+                if (ft.GetComponent<BlackHole>() != null) continue;
 
-                var player = toFix.GetComponent<PlayerBody>();
+                var player = ft.GetComponent<PlayerBody>();
                 if (player != null)
                 {
-                    if (ReflectPlayer(f, toFix, player, toCenter)) Reflected.Add(parent.instanceId);
+                    if (ReflectPlayer(f, ft, player, toCenter)) Reflected.Add(parent.instanceId);
                     continue;
                 }
 
-                var body = toFix.GetComponent<BoplBody>();
+                var body = ft.GetComponent<BoplBody>();
                 if (body != null && body.IsBeingHeld()) continue;
 
                 // A fireball carries its own velocity, so it is reversed
                 // through ProjectileMotion.ReverseFireball.
-                var fireball = toFix.GetComponent<Fireball>();
+                var fireball = ft.GetComponent<Fireball>();
                 if (fireball != null)
                 {
                     if (ProjectileMotion.ReverseFireball(fireball, toCenter)) Reflected.Add(parent.instanceId);

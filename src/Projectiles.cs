@@ -75,15 +75,15 @@ internal sealed class Slimeball : UnityEngine.MonoBehaviour
         if (_done || _renderer == null) return;
 
         // Drops are spaced and sized by the ball's current size.
-        float detonationScale = Mathf.Abs(transform.lossyScale.x);
+        float scale = Mathf.Abs(transform.lossyScale.x);
 
         // A drop spawns after every 0.4 × scale of travel. At scale 1.5 that is every 0.6 units.
-        if ((transform.position - _lastDropPos).sqrMagnitude > 0.4f * 0.4f * detonationScale * detonationScale)
+        if ((transform.position - _lastDropPos).sqrMagnitude > 0.4f * 0.4f * scale * scale)
         {
             _lastDropPos = transform.position;
             SlimeDrop.Spawn(transform.position,
                 new UnityEngine.Vector2(UnityEngine.Random.Range(-0.6f, 0.6f), UnityEngine.Random.Range(-0.4f, 0.3f)),
-                0.45f * detonationScale, 0.45f, _renderer.color, _renderer);
+                0.45f * scale, 0.45f, _renderer.color, _renderer);
         }
     }
 
@@ -188,11 +188,11 @@ internal sealed class ThrowDummyTint : UnityEngine.MonoBehaviour
 
             PlayerInfo player = ability.GetPlayerInfo();
             var dummy = transform.GetChild(1);
-            UnityEngine.SpriteRenderer fist = dummy.GetComponentInChildren<UnityEngine.SpriteRenderer>(true);
+            UnityEngine.SpriteRenderer heldSprite = dummy.GetComponentInChildren<UnityEngine.SpriteRenderer>(true);
 
-            if (fist != null)
+            if (heldSprite != null)
             {
-                fist.color = PlayerTint.Get(player.playerId);
+                heldSprite.color = PlayerTint.Get(player.playerId);
             }
         }
         catch (Exception) { }
