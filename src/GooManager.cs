@@ -177,9 +177,8 @@ namespace BoplGooSwap
                     "Projectile", "item", "weapon", "spell", "Ability")
                     | (1 << Constants.itemLayer);
             }
-            UnityEngine.LayerMask dragMask = (UnityEngine.LayerMask)_dragMask;
             // The hit count is valid only for _dragBufferRef.
-            int count = DetPhysics.Get().CircleCastAll(p.WorldPoint(), p.Radius, dragMask, ref _dragBufferRef);
+            int count = DetPhysics.Get().CircleCastAll(p.WorldPoint(), p.Radius, _dragMask, ref _dragBufferRef);
             for (int i = 0; i < count; i++)
             {
                 PhysicsParent pp = _dragBufferRef[i];

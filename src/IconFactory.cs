@@ -128,7 +128,7 @@ namespace BoplGooSwap
                 }
                 return new Color32(255, 255, 255, (byte)Mathf.RoundToInt(Mathf.Clamp01(a) * 255f));
             });
-            _mirrorField = Finish(px, size, size, 256f, new Vector2(0.5f, 0.5f));
+            _mirrorField = Finish(px, size, size, size, new Vector2(0.5f, 0.5f));
             return _mirrorField;
         }
 
@@ -227,7 +227,7 @@ namespace BoplGooSwap
                 return new Color32(v, v, v, (byte)Mathf.RoundToInt(255f * coverage));
             });
 
-            _wall = Finish(px, w, h, 32f, new Vector2(0.5f, 0.5f));
+            _wall = Finish(px, w, h, w, new Vector2(0.5f, 0.5f));
             return _wall;
         }
 
@@ -453,7 +453,7 @@ namespace BoplGooSwap
             });
             // The bottom-center pivot stands the dome on the point where it is placed; 128 per
             // unit makes it one unit wide and half a unit tall.
-            _gooBlob = Finish(px, w, h, 128f, new Vector2(0.5f, 0f));
+            _gooBlob = Finish(px, w, h, w, new Vector2(0.5f, 0f));
             return _gooBlob;
         }
 

@@ -139,9 +139,8 @@ namespace BoplGooSwap
                 _mask = LayerMask.GetMask("Projectile", "item", "weapon", "spell",
                                           "orb", "Ability", "Player")
                       | (1 << Constants.itemLayer);
-            LayerMask mask = _mask;
 
-            int hits = DetPhysics.Get().CircleCastAll(f.Center, f.Radius, mask, ref _bufferRef);
+            int hits = DetPhysics.Get().CircleCastAll(f.Center, f.Radius, _mask, ref _bufferRef);
 
             for (int i = 0; i < hits; i++)
             {

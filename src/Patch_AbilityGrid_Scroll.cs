@@ -48,7 +48,7 @@ internal static class Patch_AbilityGrid_Scroll
             // A grid not seen before starts at row 0, since TryGetValue leaves the default.
             TopRow.TryGetValue(panelId, out int topRow);
 
-            // Loging โครงสร้าง
+            // Log the layout once.
             if (!_logged)
             {
                 _logged = true;
